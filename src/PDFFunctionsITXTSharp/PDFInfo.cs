@@ -28,7 +28,7 @@ namespace PDFFunctionsITXTSharp
     private bool IsTif(string filePath)
     {
       string ext = Path.GetExtension(filePath).ToLower().Trim(new char[] { '.' });
-      if (ext == "tif")
+      if (ext == "tif" || ext == "tiff")
         return true;
       return false;
     }
