@@ -76,10 +76,13 @@ namespace PagesCount.Tests
         int data = b.Count;
         for (int s = 0; s < strips; s++)
           b.Add(0xFF);
-        for (int s = 0; s < strips && strips > 1; s++)
-          put(data + s, 4);
-        for (int s = 0; s < strips && strips > 1; s++)
-          put(1, 2);
+        if (strips > 1)
+        {
+          for (int s = 0; s < strips; s++)
+            put(data + s, 4);
+          for (int s = 0; s < strips; s++)
+            put(1, 2);
+        }
       }
       for (int p = 0; p < pages; p++)
       {
