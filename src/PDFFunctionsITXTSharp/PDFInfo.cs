@@ -444,7 +444,7 @@ namespace PDFFunctionsITXTSharp
         }
         if (stripByteCounts == null)
           return false;
-        if (stripByteCounts.Length == 0)
+        if (stripByteCounts.Length < stripOffsets.Length)
           return false;
 
         page.strips.Clear();
@@ -463,6 +463,8 @@ namespace PDFFunctionsITXTSharp
         // A single strip keeps its offset and byte count inline in the value field.
         uint offset = 0;
         eStripOffsets.valOffset.ValUIn32(ref offset);
+        if (eStripByteCounts == null)
+          return false;
         uint byteCount = 0;
         eStripByteCounts.valOffset.ValUIn32(ref byteCount);
         byte[] bytes = null;
@@ -574,7 +576,7 @@ namespace PDFFunctionsITXTSharp
       }
       else if (type == 12) // DOUBLE Double precision (8 - byte) IEEE format.
       {
-        countBytes = 2 * count;
+        countBytes = 8 * count;
       }
 
       // A type not listed leaves countBytes at 0, and the read then succeeds with an empty array.
@@ -637,36 +639,38 @@ namespace PDFFunctionsITXTSharp
         u = u << 8 | bytes[3];
       }
 
-      // Values with a count of 1 are taken from the field itself; larger counts, and ASCII,
-      // RATIONAL and SRATIONAL always, leave the field as an offset to the data.
+      // Values with a count of 1 are taken from the field itself, left-justified, so big-endian
+      // keeps them in the high bytes. Larger counts, and ASCII, RATIONAL and SRATIONAL always,
+      // leave an offset to the data; where the values fit the field (up to 4 bytes, or 2 shorts),
+      // the field's own position is that offset.
       if (type == 1)       // BYTE 8-bit unsigned integer.
       {
         if (count == 1)
         {
-          val = (byte)u;
+          val = (byte)(flags[0] == 77 ? u >> 24 : u);
           isOffset = false;
         }
         else
         {
-          val = u;
+          val = count <= 4 ? (uint)pos : u;
           isOffset = true;
         }
       }
       else if (type == 2)  // ASCII 8-bit byte that contains a 7 - bit ASCII code; the last byte must be NUL(bina ry zero).
       {
-        val = u;
+        val = count <= 4 ? (uint)pos : u;
         isOffset = true;
       }
       else if (type == 3)  // SHORT 16 - bit(2 - byte) unsigned integer
       {
         if (count == 1)
         {
-          val = (ushort)u;
+          val = (ushort)(flags[0] == 77 ? u >> 16 : u);
           isOffset = false;
         }
         else
         {
-          val = u;
+          val = count == 2 ? (uint)pos : u;
           isOffset = true;
         }
       }
@@ -692,12 +696,12 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (char)u;
+          val = (char)(flags[0] == 77 ? u >> 24 : u);
           isOffset = false;
         }
         else
         {
-          val = u;
+          val = count <= 4 ? (uint)pos : u;
           isOffset = true;
         }
       }
@@ -705,12 +709,12 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (char)u;
+          val = (char)(flags[0] == 77 ? u >> 24 : u);
           isOffset = false;
         }
         else
         {
-          val = u;
+          val = count <= 4 ? (uint)pos : u;
           isOffset = true;
         }
       }
@@ -718,12 +722,12 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (short)u;
+          val = (short)(flags[0] == 77 ? u >> 16 : u);
           isOffset = false;
         }
         else
         {
-          val = u;
+          val = count == 2 ? (uint)pos : u;
           isOffset = true;
         }
       }
@@ -749,7 +753,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (float)u;
+          val = BitConverter.ToSingle(BitConverter.GetBytes(u), 0);
           isOffset = false;
         }
         else

@@ -81,20 +81,27 @@ namespace PagesCount
 
     public bool inWork = false;
     private Folder root;
+    private BackgroundWorker worker;
     
     private void buttonStart_Click(object sender, EventArgs e)
     {
       // The same button starts and stops; clearing the flag makes the loops quit at their next
-      // check, and the worker clears it itself when done.
+      // check, and the worker clears it itself when done. A stopped run that has not completed yet
+      // keeps the next run from starting.
+      if (!inWork && worker != null && worker.IsBusy)
+        return;
       inWork = !inWork;
       if (inWork)
       {
         treeViewFolder.Nodes.Clear();
         perc = 0;
-        // Only the last path segment is kept, so the root node shows the folder name.
-        root = new Folder(null, Path.GetFileName(textBoxInput.Text));
+        // Only the last path segment is kept, so the root node shows the folder name; a drive root
+        // shows as typed.
+        string name = Path.GetFileName(textBoxInput.Text.TrimEnd('\\', '/'));
+        root = new Folder(null, name.Length > 0 ? name : textBoxInput.Text);
 
         BackgroundWorker bw = new BackgroundWorker();
+        worker = bw;
         bw.WorkerReportsProgress = true;
         bw.ProgressChanged += new ProgressChangedEventHandler(bw_ProgressChanged);
         bw.DoWork += new DoWorkEventHandler(bw_DoWork);
@@ -105,8 +112,15 @@ namespace PagesCount
 
     private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
+      // A scan that failed did not reach the end of bw_DoWork, so the flag is cleared here too.
+      inWork = false;
       buttonStart.Refresh();
       Application.DoEvents();
+      if (e.Error != null)
+      {
+        MessageBox.Show(this, e.Error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        return;
+      }
 
       // Totals include all subfolders; "page" stays singular for 0 and 1.
       int pages = root.GetPageCount();
@@ -149,14 +163,16 @@ namespace PagesCount
           folder.files.Add(inputFolder + "\\" + Path.GetFileName(file));
           Application.DoEvents();
         }
-        // Checked after each file so Stop cuts the scan short; the partial tree is then not
-        // counted.
+        // Checked after each file and before each subfolder so Stop cuts the scan short; the
+        // partial tree is then not counted.
         if (!inWork)
           break;
       }
 
       foreach (string f in Directory.GetDirectories(inputFolder))
       {
+        if (!inWork)
+          break;
         Folder newFolder = new Folder(folder, Path.GetFileName(f));
         folder.subfolders.Add(newFolder);
         CollectFiles(inputFolder + "\\" + Path.GetFileName(f), newFolder);

@@ -194,6 +194,9 @@ namespace PagesCount.Tests
       });
     }
 
+    /// <summary>
+    /// A third click before the stopped run has completed starts no second run beside it.
+    /// </summary>
     [Fact]
     public void TheSecondClickStopsARunningCount()
     {
@@ -212,10 +215,51 @@ namespace PagesCount.Tests
           {
             Assert.True(form.inWork);
             start.PerformClick();
+            start.PerformClick();
+            Assert.False(form.inWork);
           })[0];
           Assert.NotEqual(all, stopped);
           Assert.False(form.inWork);
           Assert.Equal(all, Count(form)[0]);
+        }
+      });
+    }
+
+    [Fact]
+    public void AScanThatFailsShowsItsErrorAndTheNextStartCounts()
+    {
+      string dir = Samples.Folder();
+      Save(dir, "");
+      OnUi(() =>
+      {
+        using (MainForm form = Open())
+        using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+        {
+          Directory.Delete(dir);
+          List<string> shown = new List<string>();
+          timer.Interval = 50;
+          timer.Tick += (s, e) =>
+          {
+            foreach (Form f in Application.OpenForms)
+            {
+              if (f != form)
+              {
+                shown.Add(f.Text);
+                f.Close();
+                return;
+              }
+            }
+          };
+          timer.Start();
+          ((Button)form.Controls["buttonStart"]).PerformClick();
+          WaitFor(() => shown.Count > 0);
+          Assert.Equal(new List<string> { "Pages Count" }, shown);
+          Assert.False(form.inWork);
+          Assert.Equal(0, ((TreeView)form.Controls["treeViewFolder"]).Nodes.Count);
+
+          Directory.CreateDirectory(dir);
+          Samples.Pdf(Path.Combine(dir, "back.pdf"), 2, "Back");
+          Assert.Equal(new List<string> { Folder(Path.GetFileName(dir), 2) }, Count(form));
         }
       });
     }
