@@ -284,9 +284,9 @@ namespace PDFFunctionsITXTSharp
     /// Byte-order mark from the header; every multi-byte read depends on it, so CheckTiff must run
     /// first.
     /// </summary>
-    byte[] flags = new byte[2];
+    byte[] byteOrder = new byte[2];
     public MemoryStream tiffFile;
-    private byte[] bytesFiles;
+    private byte[] fileBytes;
     public int PagesCount
     {
       get
@@ -307,21 +307,21 @@ namespace PDFFunctionsITXTSharp
       if (!File.Exists(path))
         return false;
 
-      bytesFiles = File.ReadAllBytes(path);
-      if (bytesFiles == null)
+      fileBytes = File.ReadAllBytes(path);
+      if (fileBytes == null)
         return false;
 
-      if (bytesFiles.Length == 0)
+      if (fileBytes.Length == 0)
         return false;
 
-      tiffFile = new MemoryStream(bytesFiles);
+      tiffFile = new MemoryStream(fileBytes);
       if (!CheckTiff())
       {
         tiffFile.Close();
         tiffFile.Dispose();
         return false;
       }
-      // ReadPages repeats the header check, which sets flags again.
+      // ReadPages repeats the header check, which sets byteOrder again.
       ReadPages();
       // The stream is disposed but the field stays set; PagesCount uses it as the opened flag, so
       // nulling it here would make every TIFF report 0 pages.
@@ -335,19 +335,19 @@ namespace PDFFunctionsITXTSharp
     /// the 4-byte offset of the next IFD. With 10 entries at offset 8, the next offset is read at 8
     /// + 2 + 120 = 130. A failed read returns 0, which ends the chain.
     /// </summary>
-    private uint ReadPage(uint firstIFD)
+    private uint ReadPage(uint pos)
     {
       ushort count = 0;
-      if (!TiffUInt16((int)firstIFD, ref count))
+      if (!TiffUInt16((int)pos, ref count))
         return 0;
 
       TiffPage page = new TiffPage();
       page.neededTags.FillNeeded();
-      firstIFD += 2;
+      pos += 2;
 
       for (int i = 0; i < count; i++)
       {
-        uint ifd = firstIFD;
+        uint ifd = pos;
         TiffEntry e = new TiffEntry();
         if (TiffUInt16((int)ifd, ref e.tag))
         {
@@ -359,8 +359,8 @@ namespace PDFFunctionsITXTSharp
               if (TiffObject((int)ifd + 8, e.count, e.type, ref e.valOffset.val, ref valIsOffset))
               {
                 uint offset = 0;
-                e.valOffset.ValUIn32(ref offset);
-                if (!valIsOffset || TiffBytes((int)offset, ref e.multi_values, e.count, e.type))
+                e.valOffset.ValUInt32(ref offset);
+                if (!valIsOffset || TiffBytes((int)offset, ref e.multiValues, e.count, e.type))
                 {
                   page.entries.Add(e);
                 }
@@ -369,7 +369,7 @@ namespace PDFFunctionsITXTSharp
           }
         }
         // Advances even when an entry failed to read, so later entries stay aligned.
-        firstIFD += 12;
+        pos += 12;
       }
       // The page is counted before its strips are read, so a page with unreadable strips still
       // counts.
@@ -377,7 +377,7 @@ namespace PDFFunctionsITXTSharp
       ReadStrips(page);
 
       uint nextIFD = 0;
-      if (!TiffUInt32((int)firstIFD, ref nextIFD))
+      if (!TiffUInt32((int)pos, ref nextIFD))
         return 0;
       return nextIFD;
     }
@@ -389,7 +389,7 @@ namespace PDFFunctionsITXTSharp
       if (eStripOffsets == null)
         return false;
       // Several strips need their offset array loaded from the file.
-      if (eStripOffsets.count > 1 && eStripOffsets.multi_values.Length <= 1)
+      if (eStripOffsets.count > 1 && eStripOffsets.multiValues.Length <= 1)
         return false;
       
       // StripByteCounts - 279
@@ -402,7 +402,7 @@ namespace PDFFunctionsITXTSharp
         uint[] stripOffsets = null;
         if (eStripOffsets.type == 3)
         {
-          eStripOffsets.GetUInt16Values(ref wStripOffsets, flags);
+          eStripOffsets.GetUInt16Values(ref wStripOffsets, byteOrder);
           if (wStripOffsets != null)
           {
             stripOffsets = new uint[wStripOffsets.Length];
@@ -414,7 +414,7 @@ namespace PDFFunctionsITXTSharp
         }
         else if (eStripOffsets.type == 4)
         {
-          eStripOffsets.GetUInt32Values(ref stripOffsets, flags);
+          eStripOffsets.GetUInt32Values(ref stripOffsets, byteOrder);
         }
         if (stripOffsets == null)
           return false;
@@ -428,7 +428,7 @@ namespace PDFFunctionsITXTSharp
         uint[] stripByteCounts = null;
         if (eStripByteCounts.type == 3)
         {
-          eStripByteCounts.GetUInt16Values(ref wStripByteCounts, flags);
+          eStripByteCounts.GetUInt16Values(ref wStripByteCounts, byteOrder);
           if (wStripByteCounts != null)
           {
             stripByteCounts = new uint[wStripByteCounts.Length];
@@ -440,7 +440,7 @@ namespace PDFFunctionsITXTSharp
         }
         else if (eStripByteCounts.type == 4)
         {
-          eStripByteCounts.GetUInt32Values(ref stripByteCounts, flags);
+          eStripByteCounts.GetUInt32Values(ref stripByteCounts, byteOrder);
         }
         if (stripByteCounts == null)
           return false;
@@ -462,11 +462,11 @@ namespace PDFFunctionsITXTSharp
       {
         // A single strip keeps its offset and byte count inline in the value field.
         uint offset = 0;
-        eStripOffsets.valOffset.ValUIn32(ref offset);
+        eStripOffsets.valOffset.ValUInt32(ref offset);
         if (eStripByteCounts == null)
           return false;
         uint byteCount = 0;
-        eStripByteCounts.valOffset.ValUIn32(ref byteCount);
+        eStripByteCounts.valOffset.ValUInt32(ref byteCount);
         byte[] bytes = null;
         bool ok = TiffBytes((int)offset, ref bytes, byteCount, 1);
         if (ok)
@@ -511,7 +511,7 @@ namespace PDFFunctionsITXTSharp
         tiffFile.Dispose();
         tiffFile = null;
       }
-      bytesFiles = null;
+      fileBytes = null;
     }
     public void Close()
     {
@@ -624,14 +624,14 @@ namespace PDFFunctionsITXTSharp
         return false;
 
       // 73 and 77 are the 'I' and 'M' byte-order marks, little-endian and big-endian.
-      if (flags[0] == 73)
+      if (byteOrder[0] == 73)
       {
         u = bytes[3];
         u = u << 8 | bytes[2];
         u = u << 8 | bytes[1];
         u = u << 8 | bytes[0];
       }
-      else if (flags[0] == 77)
+      else if (byteOrder[0] == 77)
       {
         u = bytes[0];
         u = u << 8 | bytes[1];
@@ -647,7 +647,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (byte)(flags[0] == 77 ? u >> 24 : u);
+          val = (byte)(byteOrder[0] == 77 ? u >> 24 : u);
           isOffset = false;
         }
         else
@@ -665,7 +665,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (ushort)(flags[0] == 77 ? u >> 16 : u);
+          val = (ushort)(byteOrder[0] == 77 ? u >> 16 : u);
           isOffset = false;
         }
         else
@@ -696,7 +696,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (char)(flags[0] == 77 ? u >> 24 : u);
+          val = (char)(byteOrder[0] == 77 ? u >> 24 : u);
           isOffset = false;
         }
         else
@@ -709,7 +709,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (char)(flags[0] == 77 ? u >> 24 : u);
+          val = (char)(byteOrder[0] == 77 ? u >> 24 : u);
           isOffset = false;
         }
         else
@@ -722,7 +722,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (count == 1)
         {
-          val = (short)(flags[0] == 77 ? u >> 16 : u);
+          val = (short)(byteOrder[0] == 77 ? u >> 16 : u);
           isOffset = false;
         }
         else
@@ -796,14 +796,14 @@ namespace PDFFunctionsITXTSharp
       if (tiffFile.Read(bytes, 0, 4) < 4)
         return false;
 
-      if (flags[0] == 73)
+      if (byteOrder[0] == 73)
       {
         val = bytes[3];
         val = val << 8 | bytes[2];
         val = val << 8 | bytes[1];
         val = val << 8 | bytes[0];
       }
-      else if (flags[0] == 77)
+      else if (byteOrder[0] == 77)
       {
         val = bytes[0];
         val = val << 8 | bytes[1];
@@ -831,12 +831,12 @@ namespace PDFFunctionsITXTSharp
       if (tiffFile.Read(bytes, 0, 2) < 2)
         return false;
 
-      if (flags[0] == 73)
+      if (byteOrder[0] == 73)
       {
         val = bytes[1];
         val = (short)((val << 8) | bytes[0]);
       }
-      else if (flags[0] == 77)
+      else if (byteOrder[0] == 77)
       {
         val = bytes[0];
         val = (short)(val << 8 | bytes[1]);
@@ -862,12 +862,12 @@ namespace PDFFunctionsITXTSharp
       if (tiffFile.Read(bytes, 0, 2) < 2)
         return false;
 
-      if (flags[0] == 73)
+      if (byteOrder[0] == 73)
       {
         val = bytes[1];
         val = (ushort)((val << 8) | bytes[0]);
       }
-      else if (flags[0] == 77)
+      else if (byteOrder[0] == 77)
       {
         val = bytes[0];
         val = (ushort)(val << 8 | bytes[1]);
@@ -878,17 +878,17 @@ namespace PDFFunctionsITXTSharp
     // Test TIFF file
     private bool CheckTiff()
     {
-      if (bytesFiles == null)
+      if (fileBytes == null)
         return false;
 
       // The header is 8 bytes: byte order, magic number and first IFD offset.
-      if (bytesFiles.Length < 8)
+      if (fileBytes.Length < 8)
         return false;
 
-      flags[0] = bytesFiles[0];
-      flags[1] = bytesFiles[1];
+      byteOrder[0] = fileBytes[0];
+      byteOrder[1] = fileBytes[1];
       // Accepts only "II" or "MM", followed by magic number 42.
-      if ((flags[0] != 73 || flags[1] != 73) && (flags[0] != 77 || flags[1] != 77))
+      if ((byteOrder[0] != 73 || byteOrder[1] != 73) && (byteOrder[0] != 77 || byteOrder[1] != 77))
         return false;
 
       UInt16 magic = 0;

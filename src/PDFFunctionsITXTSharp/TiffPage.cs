@@ -40,7 +40,7 @@ namespace PDFFunctionsITXTSharp
   }
 
   /// <summary>
-  /// One 12-byte IFD entry; values that do not fit the value field are loaded into multi_values.
+  /// One 12-byte IFD entry; values that do not fit the value field are loaded into multiValues.
   /// </summary>
   public class TiffEntry
   {
@@ -48,34 +48,34 @@ namespace PDFFunctionsITXTSharp
     public ushort type;
     public uint count;
     public TiffValue valOffset = new TiffValue();
-    public byte[] multi_values;
+    public byte[] multiValues;
 
-    public void GetUInt16Values(ref ushort[] values, byte[] flags)
+    public void GetUInt16Values(ref ushort[] values, byte[] byteOrder)
     {
-      if (multi_values == null || multi_values.Length < 2L * count)
+      if (multiValues == null || multiValues.Length < 2L * count)
         return;
       values = new ushort[count];
       for (int i = 0; i < count; i++)
-        values[i] = (ushort)MultiValue(i, 2, flags);
+        values[i] = (ushort)MultiValue(i, 2, byteOrder);
     }
 
-    public void GetUInt32Values(ref uint[] values, byte[] flags)
+    public void GetUInt32Values(ref uint[] values, byte[] byteOrder)
     {
-      if (multi_values == null || multi_values.Length < 4L * count)
+      if (multiValues == null || multiValues.Length < 4L * count)
         return;
       values = new uint[count];
       for (int i = 0; i < count; i++)
-        values[i] = MultiValue(i, 4, flags);
+        values[i] = MultiValue(i, 4, byteOrder);
     }
 
-    private uint MultiValue(int index, int size, byte[] flags)
+    private uint MultiValue(int index, int size, byte[] byteOrder)
     {
       uint val = 0;
       for (int i = 0; i < size; i++)
       {
         // 73 ("II") stores the low byte first, 77 ("MM") the high byte first.
-        int b = (flags[0] == 73) ? size - 1 - i : i;
-        val = val << 8 | multi_values[index * size + b];
+        int b = (byteOrder[0] == 73) ? size - 1 - i : i;
+        val = val << 8 | multiValues[index * size + b];
       }
       return val;
     }
@@ -91,7 +91,7 @@ namespace PDFFunctionsITXTSharp
     /// <summary>
     /// Gives the field as a uint whatever type it holds; negative values wrap and nothing throws.
     /// </summary>
-    public void ValUIn32(ref uint value)
+    public void ValUInt32(ref uint value)
     {
       unchecked
       {
