@@ -168,8 +168,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (pdfReader != null)
         {
-          string ret = GetInfo(pdfReader, "Title");
-          return ret;
+          return GetInfo(pdfReader, "Title");
         }
         return "";
       }
@@ -181,8 +180,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (pdfReader != null)
         {
-          string ret = GetInfo(pdfReader, "Subject");
-          return ret;
+          return GetInfo(pdfReader, "Subject");
         }
         return "";
       }
@@ -194,8 +192,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (pdfReader != null)
         {
-          string ret = GetInfo(pdfReader, "Author");
-          return ret;
+          return GetInfo(pdfReader, "Author");
         }
         return "";
       }
@@ -207,8 +204,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (pdfReader != null)
         {
-          string ret = GetInfo(pdfReader, "Producer");
-          return ret;
+          return GetInfo(pdfReader, "Producer");
         }
         return "";
       }
@@ -220,8 +216,7 @@ namespace PDFFunctionsITXTSharp
       {
         if (pdfReader != null)
         {
-          string ret = GetInfo(pdfReader, "Creator");
-          return ret;
+          return GetInfo(pdfReader, "Creator");
         }
         return "";
       }
@@ -347,16 +342,15 @@ namespace PDFFunctionsITXTSharp
 
       for (int i = 0; i < count; i++)
       {
-        uint ifd = pos;
         TiffEntry e = new TiffEntry();
-        if (TiffUInt16((int)ifd, ref e.tag))
+        if (TiffUInt16((int)pos, ref e.tag))
         {
-          if (TiffUInt16((int)ifd + 2, ref e.type))
+          if (TiffUInt16((int)pos + 2, ref e.type))
           {
-            if (TiffUInt32((int)ifd + 4, ref e.count))
+            if (TiffUInt32((int)pos + 4, ref e.count))
             {
               bool valIsOffset = false;
-              if (TiffObject((int)ifd + 8, e.count, e.type, ref e.valOffset.val, ref valIsOffset))
+              if (TiffObject((int)pos + 8, e.count, e.type, ref e.valOffset.val, ref valIsOffset))
               {
                 uint offset = 0;
                 e.valOffset.ValUInt32(ref offset);
@@ -385,7 +379,7 @@ namespace PDFFunctionsITXTSharp
     private bool ReadStrips(TiffPage page)
     {
       // StripOffsets - 273
-      TiffEntry eStripOffsets = page.Entry((ushort)273);
+      TiffEntry eStripOffsets = page.Entry(273);
       if (eStripOffsets == null)
         return false;
       // Several strips need their offset array loaded from the file.
@@ -393,7 +387,7 @@ namespace PDFFunctionsITXTSharp
         return false;
       
       // StripByteCounts - 279
-      TiffEntry eStripByteCounts = page.Entry((ushort)279);
+      TiffEntry eStripByteCounts = page.Entry(279);
 
       if (eStripOffsets.count > 1)
       {
@@ -453,8 +447,7 @@ namespace PDFFunctionsITXTSharp
           uint offset = stripOffsets[i];
           uint byteCount = stripByteCounts[i];
           byte[] bytes = null;
-          bool ok = TiffBytes((int)offset, ref bytes, byteCount, 1);
-          if (ok)
+          if (TiffBytes((int)offset, ref bytes, byteCount, 1))
             page.strips.Add(bytes);
         }
       }
@@ -468,14 +461,12 @@ namespace PDFFunctionsITXTSharp
         uint byteCount = 0;
         eStripByteCounts.valOffset.ValUInt32(ref byteCount);
         byte[] bytes = null;
-        bool ok = TiffBytes((int)offset, ref bytes, byteCount, 1);
-        if (ok)
+        if (TiffBytes((int)offset, ref bytes, byteCount, 1))
           page.strips.Add(bytes);
       }
 
       // Bytes
-      int bytesCount = page.strips.Count;
-      if (bytesCount == 0)
+      if (page.strips.Count == 0)
         return false;
       return true;
     }
@@ -493,14 +484,12 @@ namespace PDFFunctionsITXTSharp
 
       // Stops an IFD chain that loops back to an offset already read.
       HashSet<uint> visited = new HashSet<uint>();
-      uint newOffset = 0;
       do
       {
         if (!visited.Add(offset))
           break;
-        newOffset = ReadPage(offset);
-        offset = newOffset;
-      } while (newOffset != 0);
+        offset = ReadPage(offset);
+      } while (offset != 0);
     }
 
     public void Dispose()
@@ -580,8 +569,7 @@ namespace PDFFunctionsITXTSharp
       }
 
       // A type not listed leaves countBytes at 0, and the read then succeeds with an empty array.
-      bool ok = tiffFile.CanRead;
-      if (!ok)
+      if (!tiffFile.CanRead)
         return false;
 
       // Rejects ranges past the end; written as Length - pos so pos + countBytes cannot overflow.
@@ -610,8 +598,7 @@ namespace PDFFunctionsITXTSharp
       byte[] bytes = new byte[4];
       UInt32 u = 0;
 
-      bool ok = tiffFile.CanRead;
-      if (!ok)
+      if (!tiffFile.CanRead)
         return false;
 
       if (tiffFile.Position != pos)
@@ -783,9 +770,8 @@ namespace PDFFunctionsITXTSharp
     {
       byte[] bytes = new byte[4];
 
-      bool ok = tiffFile.CanRead;
-      if (!ok)
-          return false;
+      if (!tiffFile.CanRead)
+        return false;
 
       if (tiffFile.Position != pos)
       {
@@ -818,8 +804,7 @@ namespace PDFFunctionsITXTSharp
     {
       byte[] bytes = new byte[2];
 
-      bool ok = tiffFile.CanRead;
-      if (!ok)
+      if (!tiffFile.CanRead)
         return false;
 
       if (tiffFile.Position != pos)
@@ -849,8 +834,7 @@ namespace PDFFunctionsITXTSharp
     {
       byte[] bytes = new byte[2];
 
-      bool ok = tiffFile.CanRead;
-      if (!ok)
+      if (!tiffFile.CanRead)
         return false;
 
       if (tiffFile.Position != pos)

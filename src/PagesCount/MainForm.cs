@@ -39,7 +39,7 @@ namespace PagesCount
               // width of 1920, x = 1880 is accepted and x = 1890 is ignored.
               if (x + 32 < size.Width && y + 32 < size.Height)
               {
-                this.Location = new System.Drawing.Point(x, y);
+                this.Location = new Point(x, y);
               }
             }
           }
@@ -266,7 +266,7 @@ namespace PagesCount
         rct.Width = rct.Width * perc / 100;
         Color col = buttonStart.BackColor;
         // Each channel is darkened to six sevenths, e.g. 240 becomes 205.
-        using (Brush br = new SolidBrush(Color.FromArgb(col.R * 6 / 7, buttonStart.BackColor.G * 6 / 7, buttonStart.BackColor.B * 6 / 7)))
+        using (Brush br = new SolidBrush(Color.FromArgb(col.R * 6 / 7, col.G * 6 / 7, col.B * 6 / 7)))
         {
           e.Graphics.FillRectangle(br, rct);
         }
