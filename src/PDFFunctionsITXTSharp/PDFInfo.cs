@@ -388,6 +388,8 @@ namespace PDFFunctionsITXTSharp
       
       // StripByteCounts - 279
       TiffEntry eStripByteCounts = page.Entry(279);
+      if (eStripByteCounts == null)
+        return false;
 
       if (eStripOffsets.count > 1)
       {
@@ -416,8 +418,6 @@ namespace PDFFunctionsITXTSharp
           return false;
 
         // StripByteCounts
-        if (eStripByteCounts == null)
-          return false;
         ushort[] wStripByteCounts = null;
         uint[] stripByteCounts = null;
         if (eStripByteCounts.type == 3)
@@ -456,8 +456,6 @@ namespace PDFFunctionsITXTSharp
         // A single strip keeps its offset and byte count inline in the value field.
         uint offset = 0;
         eStripOffsets.valOffset.ValUInt32(ref offset);
-        if (eStripByteCounts == null)
-          return false;
         uint byteCount = 0;
         eStripByteCounts.valOffset.ValUInt32(ref byteCount);
         byte[] bytes = null;
